@@ -1258,7 +1258,7 @@ namespace Presenter
                 }
                 else
                 {
-                    spotCurrent.X = rect.Right - movx;
+                    spotCurrent.X = rect.Right + movx;
                 }
                 return false;
             }
@@ -1283,7 +1283,7 @@ namespace Presenter
                 }
                 else
                 {
-                    spotCurrent.Y = rect.Bottom - movy;
+                    spotCurrent.Y = rect.Bottom + movy;
                 }
                 return false;
             }

@@ -135,7 +135,7 @@ namespace Presenter
                 ProgramSetup(false);
             }
 
-            StaticMethods.ReleaseDllFromResource(false, "NAudio.dat", "Naudio.dll");
+            ReleaseDllFromResource(false, "NAudio.dat", "Naudio.dll");
 
             //检查工作目录是否有NAudio.dll文件，如果没有可能是因为无权限释放。此时提示用户，并有程序退出。
             if (File.Exists("Naudio.dll") == false)
@@ -180,6 +180,7 @@ namespace Presenter
             SplashWindow winSplash = new SplashWindow();
             winSplash.ShowDialog();
 
+            recandplay = new Audio_Wave.NAudioRecorder();
             UsbHid.Init();
             UsbHid.Start();
 
@@ -202,8 +203,6 @@ namespace Presenter
             winDark.SceneClose();
             winSelfMarkup = new VirtualSelfMarkup();
             winSelfMarkup.SceneClose();
-
-            recandplay = new Audio_Wave.NAudioRecorder();
 
             // 初始化托盘图标
             InitialTray();
@@ -715,7 +714,7 @@ namespace Presenter
             if (isInited == false)
                 return;
 
-            if (msg == HidMessage.EVENT)
+            if (msg == HidMessage.SCENE)
             {
                 if (wparam == 0)                                // 场景动作
                 {
@@ -962,6 +961,7 @@ namespace Presenter
                         }
                     }
                 }
+                return;
             }
             else if (key != KeyboardHook.VKeys.ESCAPE)
             {
