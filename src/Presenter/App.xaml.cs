@@ -314,12 +314,52 @@ namespace Presenter
 
         #region 弹窗/蒙版回调函数
 
+        // 场景期间被取消置顶的其他程序窗口（按原 Z 序从上到下）
+        private List<IntPtr> topMostWindows = new List<IntPtr>();
+
+        // 取消其他程序可见置顶窗口的置顶，使场景窗口在最上层
         private void SaveTopMostApp()
         {
+            uint currentPid = (uint)Process.GetCurrentProcess().Id;
+            List<IntPtr> found = new List<IntPtr>();
+            NativeMethods.EnumWindows((hWnd, lParam) =>
+            {
+                uint pid;
+                NativeMethods.GetWindowThreadProcessId(hWnd, out pid);
+                if (pid != currentPid && NativeMethods.IsWindowVisible(hWnd)
+                    && (NativeMethods.GetWindowLong(hWnd, NativeMethods.GWL_EXSTYLE) & NativeMethods.WS_EX_TOPMOST) != 0)
+                {
+                    found.Add(hWnd);
+                }
+                return true;
+            }, IntPtr.Zero);
+
+            foreach (IntPtr hWnd in found)
+            {
+                if (NativeMethods.SetWindowPos(hWnd, NativeMethods.HWND_NOTOPMOST, 0, 0, 0, 0,
+                        NativeMethods.SWP_NOMOVE | NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOACTIVATE)
+                    && !topMostWindows.Contains(hWnd))
+                {
+                    topMostWindows.Add(hWnd);
+                }
+            }
+            Trace.WriteLine(string.Format("取消置顶窗口 {0} 个", topMostWindows.Count));
         }
 
+        // 恢复之前取消置顶的窗口
         private void RestoreTopMostApp()
         {
+            if (topMostWindows.Count == 0)
+                return;
+
+            // 自下而上恢复，保持原来的 Z 序
+            for (int i = topMostWindows.Count - 1; i >= 0; i--)
+            {
+                NativeMethods.SetWindowPos(topMostWindows[i], NativeMethods.HWND_TOPMOST, 0, 0, 0, 0,
+                    NativeMethods.SWP_NOMOVE | NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOACTIVATE);
+            }
+            Trace.WriteLine(string.Format("恢复置顶窗口 {0} 个", topMostWindows.Count));
+            topMostWindows.Clear();
         }
 
         // 打开场景

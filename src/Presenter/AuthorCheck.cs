@@ -132,7 +132,7 @@ namespace Presenter
 
         }
 
-        private UInt64 GetVersion(string version)
+        internal static UInt64 GetVersion(string version)
         {
             UInt64 resu = 0;
             foreach (var s in version.Split(new[] { "." }, StringSplitOptions.None))

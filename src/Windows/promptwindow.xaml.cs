@@ -23,6 +23,16 @@ namespace Presenter.Windows
 
         private void ShowHelp()
         {
+            // 与主窗口的帮助相同
+            foreach (Window window in Application.Current.Windows)
+            {
+                MainWindow main = window as MainWindow;
+                if (main != null)
+                {
+                    main.ShowHelp();
+                    return;
+                }
+            }
         }
 
         private void OnKeyDown(object sender, KeyEventArgs e)

@@ -16,7 +16,7 @@ namespace Presenter.Windows
         {
             InitializeComponent();
 
-            if (mode == MODE_TRANSWIN.MODE_MSG)
+            if (mode == MODE_TRANSWIN.MODE_TRANSWIN_STR)
             {
                 this.MsgText.Text = StaticMethods.GetResource(msg);
                 this.imagePic.Visibility = Visibility.Hidden;
@@ -42,7 +42,7 @@ namespace Presenter.Windows
             Close();
         }
 
-        public static void Show(MODE_TRANSWIN mode, string msg, int time)
+        public static void Show(MODE_TRANSWIN mode, string msg, int time = 3)
         {
             try
             {

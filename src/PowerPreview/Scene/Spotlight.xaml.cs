@@ -43,9 +43,9 @@ namespace Presenter {
         private void OnWinLoaded(object sender, RoutedEventArgs e)
         {
             var winWrapper = new System.Windows.Interop.WindowInteropHelper(this);
-            int exStyle = NativeMethods.GetWindowLong(winWrapper.Handle, NativeConstants.GWL_EXSTYLE);
+            int exStyle = NativeMethods.GetWindowLong(winWrapper.Handle, NativeMethods.GWL_EXSTYLE);
             exStyle |= 0x80;
-            NativeMethods.SetWindowLong(winWrapper.Handle, NativeConstants.GWL_EXSTYLE, exStyle);
+            NativeMethods.SetWindowLong(winWrapper.Handle, NativeMethods.GWL_EXSTYLE, exStyle);
         }
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {

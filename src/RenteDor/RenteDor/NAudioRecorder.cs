@@ -376,6 +376,27 @@ namespace Audio_Wave
         //重新初始化扬声器，在程序运行过程中，有可能切换扬声器，需要针对切换后的扬声器作出处理
         public  void Reinit_Speaker()
         {
+            lock (m_Mutex)
+            {
+                // 仅在转发进行中重开输出; 未开启时下次Start会按新设置初始化
+                if (!isStart)
+                {
+                    return;
+                }
+
+                if (outputDevice != null)
+                {
+                    outputDevice.Stop();
+                    outputDevice.Dispose();
+                    outputDevice = null;
+                }
+
+                if (Speaker_Init())
+                {
+                    Speaker_Start();
+                    Trace.WriteLine("speaker reinit success.");
+                }
+            }
         }
 
         //初始化扬声器

@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Windows.Threading;
+
+namespace Presenter.Hook
+{
+    // 全局低级鼠标钩子 (WH_MOUSE_LL)
+    class MouseHook
+    {
+        private const int WM_MOUSEMOVE = 0x0200;
+        private const int WM_LBUTTONDOWN = 0x0201;
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct MSLLHOOKSTRUCT
+        {
+            public NativeMethods.POINT pt;
+            public uint mouseData;
+            public uint flags;
+            public uint time;
+            public IntPtr dwExtraInfo;
+        }
+
+        public delegate void MouseHookCallback(MSLLHOOKSTRUCT mouseStruct);
+
+        public event MouseHookCallback MouseMove;
+        public event MouseHookCallback LeftButtonDown;
+
+        // 委托保存在字段中，防止被 GC 回收
+        private NativeMethods.HookProc hookProc;
+        private IntPtr hookId = IntPtr.Zero;
+        private Dispatcher dispatcher;
+
+        public void Install()
+        {
+            if (hookId != IntPtr.Zero)
+                return;
+
+            dispatcher = Dispatcher.CurrentDispatcher;
+            hookProc = HookCallback;
+            using (ProcessModule module = Process.GetCurrentProcess().MainModule)
+            {
+                hookId = NativeMethods.SetWindowsHookEx(NativeMethods.WH_MOUSE_LL, hookProc,
+                    NativeMethods.GetModuleHandle(module.ModuleName), 0);
+            }
+            if (hookId == IntPtr.Zero)
+                Trace.WriteLine("MouseHook: SetWindowsHookEx failed, error " + Marshal.GetLastWin32Error());
+        }
+
+        private IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
+        {
+            if (nCode >= 0)
+            {
+                int msg = wParam.ToInt32();
+                MouseHookCallback handler = null;
+                if (msg == WM_MOUSEMOVE)
+                    handler = MouseMove;
+                else if (msg == WM_LBUTTONDOWN)
+                    handler = LeftButtonDown;
+
+                // 异步派发：钩子过程须尽快返回，否则系统会移除钩子
+                if (handler != null)
+                {
+                    MSLLHOOKSTRUCT mouseStruct = (MSLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(MSLLHOOKSTRUCT));
+                    dispatcher.BeginInvoke(handler, mouseStruct);
+                }
+            }
+            return NativeMethods.CallNextHookEx(hookId, nCode, wParam, lParam);
+        }
+    }
+}
