@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using Presenter;
+using Presenter.Model;
+using Xunit;
+
+// 设置保存在同一注册表项中, 各测试依次执行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Presenter.Tests
+{
+    public class SettingsTests
+    {
+        public SettingsTests()
+        {
+            LocalConfig.ClearMyRegisters();
+            LocalConfig.Init();
+        }
+
+        // 通用设置: 新注册表给默认值, 保存后读回保存的值
+        [Fact]
+        public void GettersGiveDefaultsThenWhatTheSettersStored()
+        {
+            Assert.True(LocalConfig.GetFirstLaunch());
+            Assert.Equal(SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK | SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK
+                | SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK, LocalConfig.GetScenesEnable());
+            Assert.Equal(SceneEnabledBit.SCENESEL_SPOTLIGHT, LocalConfig.GetLastScene());
+            Assert.Equal("SelfMarkup", LocalConfig.GetShutcut(0));
+
+            LocalConfig.SetFirstLaunch(false);
+            LocalConfig.SetGrayLevel(80);
+            LocalConfig.SetMaginification(400);
+            LocalConfig.SetLastScene(SceneEnabledBit.SCENESEL_DIGITALLASER);
+            LocalConfig.SetTimerStart(0x1_0000_0001UL);
+            LocalConfig.SetSelectedSpkName("Speakers (USB)");
+            LocalConfig.SetDrawingColor(0x80FF00FF);
+
+            Assert.False(LocalConfig.GetFirstLaunch());
+            Assert.Equal(80u, LocalConfig.GetGrayLevel());
+            Assert.Equal(400u, LocalConfig.GetMaginification());
+            Assert.Equal(SceneEnabledBit.SCENESEL_DIGITALLASER, LocalConfig.GetLastScene());
+            Assert.Equal(0x1_0000_0001UL, LocalConfig.GetTimerStart());
+            Assert.Equal("Speakers (USB)", LocalConfig.GetSelectedSpkName());
+            Assert.Equal(0x80FF00FFu, LocalConfig.GetDrawingColor());
+
+            // 防丢提醒的读写名称不同, 是同一个值
+            bool loss = LocalConfig.GetLossPrevention();
+            LocalConfig.SetLossPrevent(!loss);
+            Assert.Equal(!loss, LocalConfig.GetLossPrevention());
+
+            LocalConfig.ClearMyRegisters();
+            Assert.Equal(50u, LocalConfig.GetGrayLevel());
+        }
+
+        // 黑屏二维码: 地址和密码取当前分享来源的 (本地文件或在线资料)
+        [Fact]
+        public void QrSourceFollowsLocalOrOnline()
+        {
+            LocalConfig.SetQrUrl(true, "https://files.example/d/local");
+            LocalConfig.SetQrPassword(true, "1234");
+            LocalConfig.SetQrUrl(false, "https://files.example/online");
+            LocalConfig.SetQrPassword("pw");
+
+            LocalConfig.SetLocalSourceEnable(true);
+            Assert.Equal("https://files.example/d/local", LocalConfig.GetQrUrl());
+            Assert.Equal("1234", LocalConfig.GetQrPassword());
+
+            LocalConfig.SetLocalSourceEnable(false);
+            Assert.Equal("https://files.example/online", LocalConfig.GetQrUrl());
+            LocalConfig.SetOnlinePasswordEnabled(false);
+            Assert.Equal("", LocalConfig.GetQrPassword());
+            LocalConfig.SetOnlinePasswordEnabled(true);
+            Assert.Equal("pw", LocalConfig.GetQrPassword());
+
+            // 单参数的设置写入当前来源
+            LocalConfig.SetQrUrl("https://files.example/other");
+            Assert.Equal("https://files.example/other", LocalConfig.GetQrUrl(false));
+            Assert.Equal("https://files.example/d/local", LocalConfig.GetQrUrl(true));
+        }
+
+        private const uint H106 = 0xC0 << 8 | 0x06;
+
+        // 按键自定义: 发给接收器的键值报告随所选功能变化
+        [Fact]
+        public void KeyReportFollowsTheChosenShortcut()
+        {
+            LocalConfig.SetShutcut(0, "PPTMarkup");
+            LocalConfig.SetShutcut(1, "Customized");
+            LocalConfig.SetCustomKey(1, new HotKey("Customized", "Ctrl+Shift+F5"));
+
+            byte[] report = LocalConfig.GetHotkeyConfiguration(2, H106);
+            Assert.True(report.Length <= 7);
+            Assert.Equal(new byte[] { 1 | 2 << 2, 0, 0, 0x03, 0x3E }, report);
+
+            // 只取单击键时不带长按键
+            Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, LocalConfig.GetHotkeyConfiguration(0, H106));
+
+            LocalConfig.SetShutcut(1, "None");
+            Assert.Equal(new byte[] { 1 | 2 << 2, 0, 0, 0, 0 }, LocalConfig.GetHotkeyConfiguration(2, H106));
+        }
+
+        // 接收器回报的按键设置 (CMD_IN_KEYVAL) 成为界面上的选择
+        [Fact]
+        public void KeysReportedByTheReceiverBecomeTheChoice()
+        {
+            LocalConfig.SetCutomerKeyval(new byte[] { 2, 0x04, 0x1E, 3, 0, 0, 0, 0 });
+
+            Assert.Equal("Customized", LocalConfig.GetShutcut(0));
+            Assert.Equal("MegaphoneSwitch", LocalConfig.GetShutcut(1));
+            HotKey custom = LocalConfig.GetHotKeys(0, H106).Find(k => k.Name == "Customized");
+            Assert.Equal("Alt+D1", custom.Value);
+            Assert.Equal(new byte[] { 2 | 3 << 2, 0x04, 0x1E, 0, 0 }, LocalConfig.GetHotkeyConfiguration(2, H106));
+        }
+
+        // 功能列表总有选项 (未连接时参数为 0); 不带扩音的产品没有扩音开关, 已选的扩音开关按全时标注发送
+        [Fact]
+        public void KeyListsDependOnTheProduct()
+        {
+            List<string> names = LocalConfig.GetHotKeys(0, 0).ConvertAll(k => k.Name);
+            Assert.Contains("SelfMarkup", names);
+            Assert.Contains("None", names);
+
+            const uint noMegaphone = 0xC0 << 8 | 18;      // H118
+            Assert.DoesNotContain(LocalConfig.GetHotKeys(1, noMegaphone), k => k.Name == "MegaphoneSwitch");
+            LocalConfig.SetShutcut(1, "MegaphoneSwitch");
+            Assert.Equal(0, LocalConfig.GetHotkeyConfiguration(1, noMegaphone)[0]);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using Presenter;
+using Presenter.Model;
+using Xunit;
+
+namespace Presenter.Tests
+{
+    public class ShareAndUpdateTests
+    {
+        // 文件/日志分享: 上传服务器的 JSON 应答按 MainWindow 的方式读出
+        [Fact]
+        public void UploadResponseReadsTheServersJson()
+        {
+            string json = "{\"DownloadUrl\":\"https://files.example/d/7f3a\",\"SecurityCode\":\"5821\",\"FileName\":\"talk.pptx\","
+                + "\"FileSize\":1048576,\"Logo\":\"https://files.example/logo.png\",\"Expired\":1781049600}";
+            DataContractJsonSerializer js = new DataContractJsonSerializer(typeof(UploadResponse));
+            UploadResponse ret = (UploadResponse)js.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(json)));
+
+            Assert.Equal("https://files.example/d/7f3a", ret.DownloadUrl);
+            Assert.Equal("5821", ret.SecurityCode);
+            Assert.Equal("talk.pptx", ret.FileName);
+            Assert.Equal(1048576u, ret.FileSize);
+            Assert.Equal("https://files.example/logo.png", ret.Logo);
+            Assert.Equal(1781049600ul, ret.Expired);
+        }
+
+        // 升级: 版本按各段数值比较, 不按字符串
+        [Fact]
+        public void VersionsCompareByTheirParts()
+        {
+            Assert.True(AuthorCheck.GetVersion("1.2.10.0") > AuthorCheck.GetVersion("1.2.9.0"));
+            Assert.True(AuthorCheck.GetVersion("2.0.0.0") > AuthorCheck.GetVersion("1.65535.0.0"));
+            Assert.Equal(AuthorCheck.GetVersion("1.0.0.0"), AuthorCheck.GetVersion("1.0.0.0"));
+        }
+
+        // 版本服务器不可达时返回错误 (<0), 不抛出
+        [Fact]
+        public void UnreachableVersionServerIsAnError()
+        {
+            string version = "", url = "", stabled = "", characters = "";
+            Assert.True(Presenter.Updater.Updater.Instance.GetLastVersion(ref version, ref url, ref stabled, ref characters) < 0);
+        }
+    }
+}
