@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
 
@@ -49,13 +48,7 @@ namespace Presenter.Hook
 
             dispatcher = Dispatcher.CurrentDispatcher;
             hookProc = HookCallback;
-            using (ProcessModule module = Process.GetCurrentProcess().MainModule)
-            {
-                hookId = NativeMethods.SetWindowsHookEx(NativeMethods.WH_KEYBOARD_LL, hookProc,
-                    NativeMethods.GetModuleHandle(module.ModuleName), 0);
-            }
-            if (hookId == IntPtr.Zero)
-                Trace.WriteLine("KeyboardHook: SetWindowsHookEx failed, error " + Marshal.GetLastWin32Error());
+            hookId = NativeMethods.SetLowLevelHook(NativeMethods.WH_KEYBOARD_LL, hookProc);
         }
 
         private IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)

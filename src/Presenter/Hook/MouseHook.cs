@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
 
@@ -38,13 +37,7 @@ namespace Presenter.Hook
 
             dispatcher = Dispatcher.CurrentDispatcher;
             hookProc = HookCallback;
-            using (ProcessModule module = Process.GetCurrentProcess().MainModule)
-            {
-                hookId = NativeMethods.SetWindowsHookEx(NativeMethods.WH_MOUSE_LL, hookProc,
-                    NativeMethods.GetModuleHandle(module.ModuleName), 0);
-            }
-            if (hookId == IntPtr.Zero)
-                Trace.WriteLine("MouseHook: SetWindowsHookEx failed, error " + Marshal.GetLastWin32Error());
+            hookId = NativeMethods.SetLowLevelHook(NativeMethods.WH_MOUSE_LL, hookProc);
         }
 
         private IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
