@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Presenter;
 using Presenter.Model;
 using Xunit;
@@ -16,39 +18,58 @@ namespace Presenter.Tests
             LocalConfig.Init();
         }
 
-        // 通用设置: 新注册表给默认值, 保存后读回保存的值
+        // 通用设置: 新注册表给默认值, 清除设置后回到默认值
         [Fact]
-        public void GettersGiveDefaultsThenWhatTheSettersStored()
+        public void FreshRegistryGivesDefaults()
         {
             Assert.True(LocalConfig.GetFirstLaunch());
             Assert.Equal(SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK | SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK
                 | SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK, LocalConfig.GetScenesEnable());
             Assert.Equal(SceneEnabledBit.SCENESEL_SPOTLIGHT, LocalConfig.GetLastScene());
             Assert.Equal("SelfMarkup", LocalConfig.GetShutcut(0));
+            Assert.Equal(600ul, LocalConfig.GetTimerDuration());
 
             LocalConfig.SetFirstLaunch(false);
             LocalConfig.SetGrayLevel(80);
-            LocalConfig.SetMaginification(400);
-            LocalConfig.SetLastScene(SceneEnabledBit.SCENESEL_DIGITALLASER);
-            LocalConfig.SetTimerStart(0x1_0000_0001UL);
-            LocalConfig.SetSelectedSpkName("Speakers (USB)");
-            LocalConfig.SetDrawingColor(0x80FF00FF);
-
-            Assert.False(LocalConfig.GetFirstLaunch());
-            Assert.Equal(80u, LocalConfig.GetGrayLevel());
-            Assert.Equal(400u, LocalConfig.GetMaginification());
-            Assert.Equal(SceneEnabledBit.SCENESEL_DIGITALLASER, LocalConfig.GetLastScene());
-            Assert.Equal(0x1_0000_0001UL, LocalConfig.GetTimerStart());
-            Assert.Equal("Speakers (USB)", LocalConfig.GetSelectedSpkName());
-            Assert.Equal(0x80FF00FFu, LocalConfig.GetDrawingColor());
-
-            // 防丢提醒的读写名称不同, 是同一个值
-            bool loss = LocalConfig.GetLossPrevention();
-            LocalConfig.SetLossPrevent(!loss);
-            Assert.Equal(!loss, LocalConfig.GetLossPrevention());
-
             LocalConfig.ClearMyRegisters();
+            Assert.True(LocalConfig.GetFirstLaunch());
             Assert.Equal(50u, LocalConfig.GetGrayLevel());
+        }
+
+        // 每对 SetX/GetX 读写同一个值 (防丢提醒的两个名称不同); 在线密码的单参数设置见下一个测试
+        [Fact]
+        public void EverySetterIsReadBackByItsGetter()
+        {
+            int pairs = 0;
+            foreach (MethodInfo set in typeof(LocalConfig).GetMethods(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (!set.Name.StartsWith("Set") || set.Name == "SetQrPassword" || set.GetParameters().Length != 1)
+                {
+                    continue;
+                }
+                string name = set.Name.Substring(3) == "LossPrevent" ? "LossPrevention" : set.Name.Substring(3);
+                MethodInfo get = typeof(LocalConfig).GetMethod("Get" + name, Type.EmptyTypes);
+                if (get == null)
+                {
+                    continue;
+                }
+
+                object before = get.Invoke(null, null);
+                object value;
+                switch (Type.GetTypeCode(set.GetParameters()[0].ParameterType))
+                {
+                    case TypeCode.Boolean: value = !(bool)before; break;
+                    case TypeCode.Int32: value = (int)before ^ 1; break;
+                    case TypeCode.UInt32: value = (uint)before ^ 1; break;
+                    case TypeCode.UInt64: value = (ulong)before ^ 1; break;
+                    case TypeCode.String: value = before + "x"; break;
+                    default: continue;
+                }
+                set.Invoke(null, new[] { value });
+                Assert.True(value.Equals(get.Invoke(null, null)), set.Name + " is not read back by " + get.Name);
+                pairs++;
+            }
+            Assert.True(pairs > 40, pairs + " pairs");
         }
 
         // 黑屏二维码: 地址和密码取当前分享来源的 (本地文件或在线资料)
