@@ -122,18 +122,6 @@ namespace Presenter
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr GetModuleHandle(string lpModuleName);
 
-        // 在本程序模块上安装全局低级钩子 (WH_KEYBOARD_LL / WH_MOUSE_LL)
-        public static IntPtr SetLowLevelHook(int idHook, HookProc proc)
-        {
-            using (System.Diagnostics.ProcessModule module = System.Diagnostics.Process.GetCurrentProcess().MainModule)
-            {
-                IntPtr hookId = SetWindowsHookEx(idHook, proc, GetModuleHandle(module.ModuleName), 0);
-                if (hookId == IntPtr.Zero)
-                    System.Diagnostics.Trace.WriteLine(string.Format("SetWindowsHookEx({0}) failed, error {1}", idHook, Marshal.GetLastWin32Error()));
-                return hookId;
-            }
-        }
-
         [DllImport("gdi32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool DeleteObject(IntPtr hObject);

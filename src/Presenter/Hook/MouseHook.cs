@@ -1,11 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows.Threading;
 
 namespace Presenter.Hook
 {
     // 全局低级鼠标钩子 (WH_MOUSE_LL)
-    class MouseHook
+    class MouseHook : LowLevelHook
     {
         private const int WM_MOUSEMOVE = 0x0200;
         private const int WM_LBUTTONDOWN = 0x0201;
@@ -25,40 +24,24 @@ namespace Presenter.Hook
         public event MouseHookCallback MouseMove;
         public event MouseHookCallback LeftButtonDown;
 
-        // 委托保存在字段中，防止被 GC 回收
-        private NativeMethods.HookProc hookProc;
-        private IntPtr hookId = IntPtr.Zero;
-        private Dispatcher dispatcher;
-
-        public void Install()
+        public MouseHook() : base(NativeMethods.WH_MOUSE_LL)
         {
-            if (hookId != IntPtr.Zero)
-                return;
-
-            dispatcher = Dispatcher.CurrentDispatcher;
-            hookProc = HookCallback;
-            hookId = NativeMethods.SetLowLevelHook(NativeMethods.WH_MOUSE_LL, hookProc);
         }
 
-        private IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
+        protected override void OnHook(int msg, IntPtr lParam)
         {
-            if (nCode >= 0)
-            {
-                int msg = wParam.ToInt32();
-                MouseHookCallback handler = null;
-                if (msg == WM_MOUSEMOVE)
-                    handler = MouseMove;
-                else if (msg == WM_LBUTTONDOWN)
-                    handler = LeftButtonDown;
+            MouseHookCallback handler = null;
+            if (msg == WM_MOUSEMOVE)
+                handler = MouseMove;
+            else if (msg == WM_LBUTTONDOWN)
+                handler = LeftButtonDown;
 
-                // 异步派发：钩子过程须尽快返回，否则系统会移除钩子
-                if (handler != null)
-                {
-                    MSLLHOOKSTRUCT mouseStruct = (MSLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(MSLLHOOKSTRUCT));
-                    dispatcher.BeginInvoke(handler, mouseStruct);
-                }
+            // 异步派发：钩子过程须尽快返回，否则系统会移除钩子
+            if (handler != null)
+            {
+                MSLLHOOKSTRUCT mouseStruct = (MSLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(MSLLHOOKSTRUCT));
+                dispatcher.BeginInvoke(handler, mouseStruct);
             }
-            return NativeMethods.CallNextHookEx(hookId, nCode, wParam, lParam);
         }
     }
 }
