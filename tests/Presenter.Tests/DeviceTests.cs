@@ -49,6 +49,7 @@ namespace Presenter.Tests
         [Fact]
         public void TimerSettingsBecomeTheDeviceAlarm()
         {
+            LocalConfig.ClearMyRegisters();
             ulong now = StaticMethods.GetTimeStamp();
             LocalConfig.SetTimerEnable(true);
             LocalConfig.SetTimerDuration(600);
