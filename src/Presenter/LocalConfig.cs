@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Presenter.Model;
 
 namespace Presenter
 {
@@ -902,8 +903,8 @@ namespace Presenter
             }
         }
 
-        // "Ctrl+Shift+F5" -> 修饰键 0x03, 键码 0x3E
-        private static void ParseCustomKey(string text, out byte modifier, out byte usage)
+        // "Ctrl+Shift+F5" -> 修饰键 0x03, 键码 0x3E; "ConsumerPage+0xE9" -> 0xFF, 0xE9
+        internal static void ParseCustomKey(string text, out byte modifier, out byte usage)
         {
             modifier = 0;
             usage = 0;
@@ -918,16 +919,19 @@ namespace Presenter
                 switch (name)
                 {
                     case "Ctrl":
-                        modifier |= 0x01;
+                        modifier |= (byte)HotKeyModifiers.Control;
                         break;
                     case "Shift":
-                        modifier |= 0x02;
+                        modifier |= (byte)HotKeyModifiers.Shift;
                         break;
                     case "Alt":
-                        modifier |= 0x04;
+                        modifier |= (byte)HotKeyModifiers.Alter;
                         break;
                     case "Win":
-                        modifier |= 0x08;
+                        modifier |= (byte)HotKeyModifiers.Windows;
+                        break;
+                    case "ConsumerPage":
+                        modifier = (byte)HotKeyModifiers.ConsumerPage;
                         break;
                     default:
                         if (name.StartsWith("0x"))
@@ -950,7 +954,8 @@ namespace Presenter
             }
         }
 
-        // 修饰键 0x03, 键码 0x3E -> "Ctrl+Shift+F5"; 左右修饰键同名, 表中没有的键码写作 "0x.."
+        // 修饰键 0x03, 键码 0x3E -> "Ctrl+Shift+F5"; 左右修饰键同名, 表中没有的键码写作 "0x..";
+        // 消费类按键 (修饰键 0xFF) 写作 "ConsumerPage+0x.."
         private static string FormatCustomKey(byte modifier, byte usage)
         {
             if (modifier == 0 && usage == 0)
@@ -958,20 +963,25 @@ namespace Presenter
                 return "None";
             }
 
+            if (modifier == (byte)HotKeyModifiers.ConsumerPage)
+            {
+                return "ConsumerPage+0x" + usage.ToString("X2");
+            }
+
             List<string> parts = new List<string>();
-            if ((modifier & 0x11) != 0)
+            if ((modifier & (byte)(HotKeyModifiers.LControl | HotKeyModifiers.RControl)) != 0)
             {
                 parts.Add("Ctrl");
             }
-            if ((modifier & 0x22) != 0)
+            if ((modifier & (byte)(HotKeyModifiers.LShift | HotKeyModifiers.RShift)) != 0)
             {
                 parts.Add("Shift");
             }
-            if ((modifier & 0x44) != 0)
+            if ((modifier & (byte)(HotKeyModifiers.LAlter | HotKeyModifiers.RAlter)) != 0)
             {
                 parts.Add("Alt");
             }
-            if ((modifier & 0x88) != 0)
+            if ((modifier & (byte)(HotKeyModifiers.LGUI | HotKeyModifiers.RGUI)) != 0)
             {
                 parts.Add("Win");
             }

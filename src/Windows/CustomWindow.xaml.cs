@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using Presenter.Model;
 
 namespace Presenter.Windows
 {
@@ -69,7 +68,10 @@ namespace Presenter.Windows
 
             keyText = string.Join("+", parts);
             labelKey.Content = keyText;
-            buttonOK.IsEnabled = true;
+            // 键表中没有键码的键 (媒体键等) 不能发给设备
+            byte modifier, usage;
+            LocalConfig.ParseCustomKey(keyText, out modifier, out usage);
+            buttonOK.IsEnabled = usage != 0;
         }
 
         private void buttonOK_Click(object sender, RoutedEventArgs e)

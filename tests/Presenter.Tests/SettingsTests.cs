@@ -130,6 +130,11 @@ namespace Presenter.Tests
             HotKey custom = LocalConfig.GetHotKeys(0, H106).Find(k => k.Name == "Customized");
             Assert.Equal("Alt+D1", custom.Value);
             Assert.Equal(new byte[] { 2 | 3 << 2, 0x04, 0x1E, 0, 0 }, LocalConfig.GetHotkeyConfiguration(2, H106));
+
+            // 消费类按键 (音量+): 修饰键 0xFF 原样显示, 原样送回设备
+            LocalConfig.SetCutomerKeyval(new byte[] { 2, 0xFF, 0xE9, 3, 0, 0, 0, 0 });
+            Assert.Equal("ConsumerPage+0xE9", LocalConfig.GetHotKeys(0, H106).Find(k => k.Name == "Customized").Value);
+            Assert.Equal(new byte[] { 2 | 3 << 2, 0xFF, 0xE9, 0, 0 }, LocalConfig.GetHotkeyConfiguration(2, H106));
         }
 
         // 功能列表总有选项 (未连接时参数为 0); 不带扩音的产品没有扩音开关, 已选的扩音开关按全时标注发送
