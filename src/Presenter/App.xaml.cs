@@ -988,7 +988,6 @@ namespace Presenter
                                 }
                             }
                                 
-                            winTimerSetting.Dispose();
                             winTimerSetting = null;
                         }else
                         {

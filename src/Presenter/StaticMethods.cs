@@ -129,11 +129,13 @@ namespace Presenter
         {
             LineSegment path = new LineSegment(p1, p2);
             IntersectionSide[] sides = { IntersectionSide.Left, IntersectionSide.Right, IntersectionSide.Top, IntersectionSide.Buttom };
-            foreach (IntersectionSide side in sides)
+            // 终点须在该边之外, 只从边上出发不算穿过
+            bool[] beyond = { p2.X < rect.Left, p2.X > rect.Right, p2.Y < rect.Top, p2.Y > rect.Bottom };
+            for (int i = 0; i < sides.Length; i++)
             {
-                if (IsIntersect(path, new LineSegment(rect, side)))
+                if (beyond[i] && IsIntersect(path, new LineSegment(rect, sides[i])))
                 {
-                    return side;
+                    return sides[i];
                 }
             }
             return IntersectionSide.None;

@@ -101,6 +101,8 @@ namespace Presenter.Tests
             Assert.Equal(IntersectionSide.Top, StaticMethods.GetIntersection(new Point(500, 110), new Point(500, 50), screen));
             Assert.Equal(IntersectionSide.Buttom, StaticMethods.GetIntersection(new Point(500, 690), new Point(480, 750), screen));
             Assert.Equal(IntersectionSide.None, StaticMethods.GetIntersection(new Point(200, 200), new Point(300, 300), screen));
+            // 从右边上出发、从下边离开: 算下边, 不算右边
+            Assert.Equal(IntersectionSide.Buttom, StaticMethods.GetIntersection(new Point(900, 650), new Point(890, 740), screen));
         }
     }
 }

@@ -180,7 +180,6 @@ namespace Presenter.Updater
             try
             {
                 Trace.WriteLine(string.Format("升级: 开始下载 {0}", url));
-                RaiseEvent(UpdaterEvent.DownloadStarted, 0);
                 client.DownloadFileAsync(new Uri(url), temp);
             }
             catch (Exception ex)
