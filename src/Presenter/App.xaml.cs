@@ -264,6 +264,7 @@ namespace Presenter
             // 取消注册系统设置变更的响应
             SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
 
+            RestoreTopMostApp();
             LogCollect.Shutdown();
             UsbHid.Exit();
 
@@ -295,6 +296,7 @@ namespace Presenter
                 UsbHid.BlackScreenQuit();
                 blackScreenEnabled = false;
                 winDark.SceneClose();
+                RestoreTopMostApp();
             }
             else if (selfMarkupEnabled)
             {
@@ -302,6 +304,7 @@ namespace Presenter
                 UsbHid.SelfMarkupQuit();
                 selfMarkupEnabled = false;
                 winSelfMarkup.SceneClose();
+                RestoreTopMostApp();
             }
 
             winSpotlight.OnDisplaySettingsChanged(sender, e);
@@ -931,6 +934,7 @@ namespace Presenter
                 UsbHid.BlackScreenQuit();
                 blackScreenEnabled = false;
                 this.winDark.SceneClose();
+                RestoreTopMostApp();
             }
             
             if(key == KeyboardHook.VKeys.LCONTROL || key == KeyboardHook.VKeys.RCONTROL)
@@ -1025,6 +1029,7 @@ namespace Presenter
                     Trace.WriteLine("任意键键退出全时标注模式");
                     UsbHid.SelfMarkupQuit();
                     selfMarkupEnabled = false;
+                    RestoreTopMostApp();
                 }
             }
             else
@@ -1063,6 +1068,7 @@ namespace Presenter
                 UsbHid.BlackScreenQuit();
                 blackScreenEnabled = false;
                 this.winDark.SceneClose();
+                RestoreTopMostApp();
             }
         }
         void HookMouseMove(MouseHook.MSLLHOOKSTRUCT mouseStruct)
