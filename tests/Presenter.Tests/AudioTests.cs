@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using Audio_Speexdsp;
+using Audio_Wave;
 using Presenter;
 using Presenter.Audio.ADPCM;
 using Xunit;
@@ -31,20 +34,38 @@ namespace Presenter.Tests
         [Fact]
         public void DeviceAudioReportDecodesToPcm()
         {
-            byte[] report = new byte[28];
+            byte[] report = new byte[84];
             report[0] = 0xAA;
             report[1] = 0x03;
             report[2] = 0xE8;            // 1000
             report[4] = 0x77;
             report[5] = 0x7F;
-            byte[] pcm = new byte[2 * 48];
+            byte[] pcm = new byte[2 * 160];
 
-            new ADPCM().adpcm_Decoder(report, 1, 48, ref pcm);
+            new ADPCM().adpcm_Decoder(report, 1, 160, ref pcm);
 
             Assert.Equal(1011, Sample(pcm, 0));
             Assert.Equal(1041, Sample(pcm, 1));
             Assert.Equal(1104, Sample(pcm, 2));
             Assert.True(Sample(pcm, 3) < 1104);     // 符号位: 减
+            Assert.NotEqual(0, Sample(pcm, 159));   // 超过 128 个样本的帧也写到末尾
+        }
+
+        // 回声参考缓存比当前回声时延短(时延设置在采集开始后才变大): 播放过的数据仍接在末尾
+        [Fact]
+        public void PlayedSamplesReachTheShorterEchoReference()
+        {
+            NAudioRecorder recorder = new NAudioRecorder();
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            FieldInfo reference = typeof(NAudioRecorder).GetField("play_buf", flags);
+            reference.SetValue(recorder, new byte[2 * SamplesPerFrame * 10]);
+            typeof(NAudioRecorder).GetField("AEC_prolong_Time", flags).SetValue(recorder, 20);
+            byte[] played = Enumerable.Range(1, 2 * SamplesPerFrame).Select(i => (byte)i).ToArray();
+
+            typeof(NAudioRecorder).GetMethod("GetSpeaker_Data", flags).Invoke(recorder, new object[] { played, played.Length });
+
+            byte[] echo = (byte[])reference.GetValue(recorder);
+            Assert.Equal(played, echo.Skip(echo.Length - played.Length));
         }
 
         [Fact]

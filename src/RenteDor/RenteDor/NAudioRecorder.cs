@@ -108,6 +108,7 @@ namespace Audio_Wave
 
             lock (m_Mutex)
             {
+                ErrAudio = ERR_AUDIO.ERRCODE_AUDIO_OK;
                 sendAudioSyncFrameTimes = 0;
                 SampleRateK = (int)(param >> (int)8) & 0xff;
                 msDataPerFrame = (int)param & 0xff;
@@ -191,6 +192,7 @@ namespace Audio_Wave
                                 capture.StopRecording();
                                 outputDevice.Stop();
                                 this.Stop();
+                                StaticMethods.SetSpeakerMute(LocalConfig.GetSelectedSpkName(), false);
                                 MessageBox.Show("start record error:"+e.Message);
                                 return false;
                             }
@@ -230,6 +232,10 @@ namespace Audio_Wave
                                 catch (Exception de)
                                 {
                                     Trace.WriteLine(de.Message);
+                                    speexdsp.Speexdsp_Destroy();
+                                    speexdsp = null;
+                                    this.Stop();
+                                    StaticMethods.SetSpeakerMute(LocalConfig.GetSelectedSpkName(), false);
                                     MessageBox.Show( StaticMethods.GetResource("LoadDenoiseDllFail") );
                                     isStart = false;
                                     return false;
@@ -310,6 +316,7 @@ namespace Audio_Wave
                     case ERR_AUDIO.ERRCODE_AUDIO_NODENOISE:
                         TransparentWindow.Show(MODE_TRANSWIN.MODE_TRANSWIN_STR, "MsgAudio_NoDenoise", 3);
                         Console.WriteLine("load denoise.dll error");
+                        isStart = true;         // 无降噪时照常转发
                         TimeoutTimer = new DispatcherTimer();
                         TimeoutTimer.Tick += TimeoutHandler;
                         TimeoutTimer.Interval = new TimeSpan(0, 0, 0, 0, 900);
@@ -317,6 +324,8 @@ namespace Audio_Wave
                         break;
                     case ERR_AUDIO.ERRCODE_AUDIO_NOVCRUMTIME140:
                         {
+                            this.Stop();
+                            StaticMethods.SetSpeakerMute(LocalConfig.GetSelectedSpkName(), false);
                             MessageBoxResult msz = MessageBox.Show(StaticMethods.GetResource("MsgCannotFoundVcRumtime140"), StaticMethods.GetResource("UpdaterError"), MessageBoxButton.OKCancel);
                             if (msz == MessageBoxResult.OK)
                             {
@@ -346,6 +355,8 @@ namespace Audio_Wave
                         }
                         break;
                     case ERR_AUDIO.ERRCODE_AUDIO_CANNOTFINDSELFDEFCH:
+                        this.Stop();
+                        StaticMethods.SetSpeakerMute(LocalConfig.GetSelectedSpkName(), false);
                         TransparentWindow.Show(MODE_TRANSWIN.MODE_TRANSWIN_STR, "MsgAudio_ERRRECV", 3);
                         Console.WriteLine("can not found the selfdef channel, unmatched reciver.");
                         break;
@@ -518,6 +529,11 @@ namespace Audio_Wave
 
                 if (TimeoutTimer != null)
                 {
+                    // 开启后尚未取消静音: 现在取消
+                    if (TimeoutTimer.IsEnabled)
+                    {
+                        StaticMethods.SetSpeakerMute(LocalConfig.GetSelectedSpkName(), false);
+                    }
                     TimeoutTimer.Stop();
                     TimeoutTimer = null;
                 }
@@ -733,7 +749,8 @@ namespace Audio_Wave
                     {
                         byteslength = bufferLen - play_buf.Length;
                     }
-                    Array.Copy(Buffer, 0, play_buf, play_buf.Length, byteslength);
+                    Array.Resize(ref play_buf, play_buf.Length + byteslength);
+                    Array.Copy(Buffer, 0, play_buf, play_buf.Length - byteslength, byteslength);
                 }
             }
 

@@ -136,8 +136,8 @@ namespace Presenter.Audio.ADPCM
 
         public void adpcm_decoder(byte[] pIndata, byte offset, int len, ref byte[] BufferOut)
         {
-            byte b = 0;
-            byte b2 = offset;
+            int b = 0;
+            int b2 = offset;
             byte b4 = 0;
             int num = (int)this.gAdpcmStat_valprev;
             sbyte newValue = this.gAdpcmStat_index;
