@@ -582,7 +582,7 @@ namespace Presenter
                         using (Graphics g = Graphics.FromImage(b))
                         {
 
-                            g.CopyFromScreen((int)(screen.Bounds.X * scaleFactor), (int)(screen.Bounds.Y * scaleFactor),
+                            g.CopyFromScreen(screen.Bounds.X, screen.Bounds.Y,
                                                        0, 0, b.Size);
                             IntPtr hBitmap = b.GetHbitmap();
                             BitmapSource bmpSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
@@ -1066,7 +1066,7 @@ namespace Presenter
             using (Bitmap b = new Bitmap((int)mysz.Width, (int)mysz.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             using (Graphics g = Graphics.FromImage(b))
             {
-                g.CopyFromScreen((int)(screen.Bounds.X * scaleFactor), (int)(screen.Bounds.Y * scaleFactor), 0, 0, b.Size);
+                g.CopyFromScreen(screen.Bounds.X, screen.Bounds.Y, 0, 0, b.Size);
                 IntPtr hBitmap = b.GetHbitmap();
                 
                 bkscreenBitmap =

@@ -47,6 +47,8 @@ namespace Presenter.Windows
             Left = SystemParameters.WorkArea.Width - Width;
             Top = SystemParameters.WorkArea.Height - Height;
 
+            TimeoutTimer.Stop();
+            TimeoutTimer.Start();
             this.Visibility = Visibility.Visible;
         }
 

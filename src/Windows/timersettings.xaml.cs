@@ -77,6 +77,9 @@ namespace Presenter.Windows
         {
             //代码避免闪烁的标记
             IsLoaded = true;
+            //关闭(如Alt+F4)后不再到时设置计时
+            TimeoutTimer.Stop();
+            TimerGetfocus.Stop();
         }
 
         private void TimeoutHandler(object sender, EventArgs e)

@@ -193,8 +193,8 @@ namespace Presenter
             {
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
                 {
-                    g.CopyFromScreen((int)(this.screen.Bounds.X * this.scaleFactor),
-                            (int)(this.screen.Bounds.Y * this.scaleFactor), 0, 0, bitmap.Size);
+                    g.CopyFromScreen(this.screen.Bounds.X,
+                            this.screen.Bounds.Y, 0, 0, bitmap.Size);
 
                     IntPtr hDc = bitmap.GetHbitmap();
                     this.screenBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hDc,
