@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Presenter
 {
-    // user32 / gdi32 / kernel32 调用
+    // user32 / gdi32 / kernel32 / wintrust 调用
     static class NativeMethods
     {
         public const int GWL_EXSTYLE = -20;
@@ -44,6 +44,37 @@ namespace Presenter
             public int right;
             public int bottom;
         }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        private const uint WTD_UI_NONE = 2;
+        private const uint WTD_CHOICE_FILE = 1;
 
         public delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
 
@@ -135,6 +166,33 @@ namespace Presenter
 
         [DllImport("gdi32.dll")]
         private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        // 文件的 Authenticode 签名有效且证书链受信任
+        public static bool VerifyFileSignature(string path)
+        {
+            WINTRUST_FILE_INFO fileInfo = new WINTRUST_FILE_INFO();
+            fileInfo.cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO));
+            fileInfo.pcwszFilePath = path;
+            IntPtr pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                WINTRUST_DATA data = new WINTRUST_DATA();
+                data.cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA));
+                data.dwUIChoice = WTD_UI_NONE;
+                data.dwUnionChoice = WTD_CHOICE_FILE;
+                data.pFile = pFile;
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pFile);
+            }
+        }
 
         // 显示器的实际像素尺寸（不受 DPI 缩放影响），deviceName 如 Screen.DeviceName
         public static bool GetMonitorSize(string deviceName, ref System.Windows.Size size)

@@ -1,6 +1,9 @@
+using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Threading;
 using Presenter;
 using Presenter.Model;
 using Xunit;
@@ -41,6 +44,44 @@ namespace Presenter.Tests
         {
             string version = "", url = "", stabled = "", characters = "";
             Assert.True(Presenter.Updater.Updater.Instance.GetLastVersion(ref version, ref url, ref stabled, ref characters) < 0);
+        }
+
+        // 下载的新版本程序没有与本程序相同的有效签名: 不留作新版本, 下次仍是"有新版本"而非"已下载好"
+        [Fact]
+        public void DownloadWithoutTheProgramsSignatureIsNotKept()
+        {
+            Presenter.Updater.Updater updater = Presenter.Updater.Updater.Instance;
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            FieldInfo versionUrl = typeof(Presenter.Updater.Updater).GetField("versionUrl", flags);
+            string saved = (string)typeof(Presenter.Updater.Updater).GetMethod("GetUpdateFile", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { "999.0.0.0" });
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string exe = Path.Combine(dir, "new.exe");
+            File.WriteAllBytes(exe, new byte[] { 0x4D, 0x5A, 0x90, 0x00 });
+            File.WriteAllText(Path.Combine(dir, "version.xml"),
+                "<update><version>999.0.0.0</version><url>" + new Uri(exe).AbsoluteUri + "</url></update>");
+            object oldUrl = versionUrl.GetValue(updater);
+            versionUrl.SetValue(updater, Path.Combine(dir, "version.xml"));
+            try
+            {
+                File.Delete(saved);
+                updater.CheckUpdate();
+                FieldInfo busy = typeof(Presenter.Updater.Updater).GetField("busy", flags);
+                for (int n = 0; n < 200 && (int)busy.GetValue(updater) == 1; n++)
+                {
+                    Thread.Sleep(50);
+                }
+
+                string version = "", url = "", stabled = "", characters = "";
+                Assert.Equal(2, updater.GetLastVersion(ref version, ref url, ref stabled, ref characters));
+            }
+            finally
+            {
+                versionUrl.SetValue(updater, oldUrl);
+                File.Delete(saved);
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

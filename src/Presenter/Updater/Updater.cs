@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -10,7 +11,7 @@ using System.Xml.Linq;
 
 namespace Presenter.Updater
 {
-    // 在线升级: 读取服务器上的版本信息, 后台下载新版本程序, 以 setup "<当前程序>" 启动它完成替换
+    // 在线升级: 读取服务器上的版本信息, 后台下载新版本程序(须与当前程序同一签名者), 以 setup "<当前程序>" 启动它完成替换
     internal class Updater
     {
         private static readonly Updater instance = new Updater();
@@ -137,7 +138,7 @@ namespace Presenter.Updater
 
         private void Download(string url, string file)
         {
-            // 先下载到临时文件, 完成后再改名, 未下载完的文件不会被当作新版本
+            // 先下载到临时文件, 完成且签名相符后再改名, 未下载完或签名不符的文件不会被当作新版本
             string temp = file + ".tmp";
             WebClient client = new WebClient();
             lastPercent = 0;
@@ -158,6 +159,11 @@ namespace Presenter.Updater
                     if (e.Error != null)
                     {
                         Trace.WriteLine(string.Format("升级: 下载失败: {0}", e.Error.Message));
+                        File.Delete(temp);
+                    }
+                    else if (!e.Cancelled && !IsSignedLikeMe(temp))
+                    {
+                        Trace.WriteLine(string.Format("升级: 下载的程序签名无效或签名者不同, 已删除: {0}", url));
                         File.Delete(temp);
                     }
                     else if (!e.Cancelled)
@@ -189,6 +195,22 @@ namespace Presenter.Updater
                 Interlocked.Exchange(ref busy, 0);
                 RaiseEvent(UpdaterEvent.Unknow, 0);
             }
+        }
+
+        // 文件有有效的 Authenticode 签名, 且签名者与当前程序相同
+        private static bool IsSignedLikeMe(string file)
+        {
+            try
+            {
+                string curr = Process.GetCurrentProcess().MainModule.FileName;
+                return NativeMethods.VerifyFileSignature(file)
+                    && X509Certificate.CreateFromSignedFile(file).Subject == X509Certificate.CreateFromSignedFile(curr).Subject;
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(string.Format("升级: 签名校验失败: {0}", ex.Message));
+            }
+            return false;
         }
 
         // 新版本程序的保存位置: LocalApplicationData\Presenter\Presenter_<版本>.exe
