@@ -18,7 +18,7 @@ namespace Audio_Wave
         private const int NumbersOfBuffers = 10;
         //录制和输出
         private NAudio.CoreAudioApi.WasapiCapture capture;     //声卡输入
-        private NAudio.Wave.MyWasapiOut outputDevice;          //声卡输出
+        private NAudio.Wave.WasapiOut outputDevice;          //声卡输出
         private BufferedWaveProvider bufferedWaveProvider;
 
         private int SampleRateK = 16;
@@ -444,7 +444,7 @@ namespace Audio_Wave
                     {
                         SPK_DisiredLatency = 20;
                     }
-                    outputDevice = new MyWasapiOut(speakerDevice, NAudio.CoreAudioApi.AudioClientShareMode.Shared,true, SPK_DisiredLatency);
+                    outputDevice = new WasapiOut(speakerDevice, NAudio.CoreAudioApi.AudioClientShareMode.Shared,true, SPK_DisiredLatency);
                     bufferedWaveProvider.DiscardOnBufferOverflow = true;
 
                     outputDevice.Init(bufferedWaveProvider);
