@@ -114,8 +114,7 @@ namespace Presenter
             }
 
             //设置图像加速检测
-            int num = RenderCapability.Tier >> 16;
-            Trace.WriteLine(string.Format("图像加速级别: {0}", num));
+            Trace.WriteLine(string.Format("图像加速级别: {0}", RenderCapability.Tier >> 16));
 
             if (e.Args.Length == 2 && string.CompareOrdinal(e.Args[0], "setup") == 0)
             {
@@ -127,7 +126,7 @@ namespace Presenter
                 MessageBox.Show(StaticMethods.GetResource("UpdaterSetupError"), StaticMethods.GetResource("UpdaterError"), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
-            bool ret = false;
+            bool createdNew = false;
             copyFilePath = String.Empty;
 
             if (this.IsProgramOnRemovable())
@@ -145,9 +144,9 @@ namespace Presenter
                 Environment.Exit(1);
             }
 
-            mutex = new Mutex(true, "PELVEDORPresenter2", out ret);
+            mutex = new Mutex(true, "PELVEDORPresenter2", out createdNew);
 
-            if (ret == false)
+            if (createdNew == false)
             {
                 IntPtr hWnd = NativeMethods.FindWindow(null, StaticMethods.GetResource("ApplicationName"));
                 if (hWnd != IntPtr.Zero)
