@@ -842,8 +842,7 @@ namespace Presenter
             {
                 if (mode == Mode.Scene)
                 {
-                    bool flag = wparam == 0 ? true : false;
-                    UpdateScale(flag, scene);
+                    UpdateScale(wparam == 0 ? true : false, scene);
                 }
             }
             else if (msg == HidMessage.BLACKSCREEN)             // 黑屏
@@ -1157,9 +1156,9 @@ namespace Presenter
         }
         private void DeviceInsertAutoStartClick(object sender, EventArgs e)
         {
-            bool flag = LocalConfig.GetDeviceInsertAutoStart();
-            flag = !flag;
-            if(flag == false)
+            bool enable = LocalConfig.GetDeviceInsertAutoStart();
+            enable = !enable;
+            if(enable == false)
             {
                 MSGBOX_RET? box = MsgWnd.Show("MessageTitleWarning", "MakesuretoCloseDeviceInsertAutoStart",
                        MSG_ICON_TYPE.MSG_ICON_WARNING, MSGBOX_BTN.MSG_BTN_OKCANCEL);
@@ -1167,33 +1166,33 @@ namespace Presenter
                     return;
             }
 
-            LocalConfig.SetDeviceInsertAutoStart(flag);
+            LocalConfig.SetDeviceInsertAutoStart(enable);
 
-            if (flag == true)
+            if (enable == true)
                 MenuDeviceInsertAutoStart.Checked = true;
             else
                 MenuDeviceInsertAutoStart.Checked = false;
 
-            Trace.WriteLine(string.Format("USB接收器插入自动启动: {0}", flag ? "开" : "关"));
+            Trace.WriteLine(string.Format("USB接收器插入自动启动: {0}", enable ? "开" : "关"));
         }
         private void AutoStartClick(object sender, EventArgs e)
         {
-            bool flag = LocalConfig.GetAutoStart();
-            flag = !flag;
-            LocalConfig.SetAutoStart(flag);
+            bool enable = LocalConfig.GetAutoStart();
+            enable = !enable;
+            LocalConfig.SetAutoStart(enable);
 
-            if (SetAutoStart(flag) == false)
+            if (SetAutoStart(enable) == false)
             {
-                Trace.WriteLine(string.Format("设置自动启动: {0}，出错放弃", flag ? "开" : "关"));
+                Trace.WriteLine(string.Format("设置自动启动: {0}，出错放弃", enable ? "开" : "关"));
                 return;
             }
 
-            if (flag == true)
+            if (enable == true)
                 MenuAutoStart.Checked = true;
             else
                 MenuAutoStart.Checked = false;
 
-            Trace.WriteLine(string.Format("自动启动: {0}", flag ? "开" : "关"));
+            Trace.WriteLine(string.Format("自动启动: {0}", enable ? "开" : "关"));
         }
 
         private void DeleteProgramClick(object sender, EventArgs e)
