@@ -1102,9 +1102,9 @@ namespace Presenter
             menuItemOpen.Click += TrayMenuOpenClick;
             System.Windows.Forms.ToolStripMenuItem menuItemExit = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("TrayExit"));
             menuItemExit.Click += TrayMenuExitClick;
-            System.Windows.Forms.ToolStripMenuItem menuArrow = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("OtherConfig"));
-            System.Windows.Forms.ToolStripMenuItem menuItemArrow = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("TrayUpdate"));
-            menuItemArrow.Click += TrayMenuUpdateSoftwareClick;
+            System.Windows.Forms.ToolStripMenuItem menuOtherConfig = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("OtherConfig"));
+            System.Windows.Forms.ToolStripMenuItem menuItemUpdate = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("TrayUpdate"));
+            menuItemUpdate.Click += TrayMenuUpdateSoftwareClick;
             System.Windows.Forms.ToolStripMenuItem menuItemDeleteProgram = new System.Windows.Forms.ToolStripMenuItem(StaticMethods.GetResource("DeleteProgram"));
             menuItemDeleteProgram.Click += this.DeleteProgramClick;
 
@@ -1124,14 +1124,14 @@ namespace Presenter
             else
                 MenuDeviceInsertAutoStart.Checked = false;
 
-            menuArrow.DropDownItems.Add(MenuAutoStart);
-            menuArrow.DropDownItems.Add(MenuDeviceInsertAutoStart);
+            menuOtherConfig.DropDownItems.Add(MenuAutoStart);
+            menuOtherConfig.DropDownItems.Add(MenuDeviceInsertAutoStart);
 
             notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
             notifyIcon.ContextMenuStrip.Items.Add(menuItemOpen);
             notifyIcon.ContextMenuStrip.Items.Add("-");
-            notifyIcon.ContextMenuStrip.Items.Add(menuArrow);
-            notifyIcon.ContextMenuStrip.Items.Add(menuItemArrow);
+            notifyIcon.ContextMenuStrip.Items.Add(menuOtherConfig);
+            notifyIcon.ContextMenuStrip.Items.Add(menuItemUpdate);
             notifyIcon.ContextMenuStrip.Items.Add(menuItemDeleteProgram);
             notifyIcon.ContextMenuStrip.Items.Add("-");
             notifyIcon.ContextMenuStrip.Items.Add(menuItemExit);
