@@ -6,6 +6,7 @@ using System.Windows;
 
 using System.Diagnostics;
 using NAudio.Wave;
+using Presenter.Model;
 
 namespace Presenter
 {
@@ -1442,33 +1443,33 @@ namespace Presenter
             uint senables = LocalConfig.GetScenesEnable();
             if (curscene == Scene.Spotlight)
             {
-                if ((senables & 0x2) == 0x2)
+                if ((senables & SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK) == SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK)
                 {
                     curscene = Scene.Magnifier;
                 }
-                else if ((senables & 0x4) == 0x4)
+                else if ((senables & SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK) == SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK)
                 {
                     curscene = Scene.Laser;
                 }
             }
             else if (curscene == Scene.Magnifier)
             {
-                if ((senables & 0x4) == 0x4)
+                if ((senables & SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK) == SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK)
                 {
                     curscene = Scene.Laser;
                 }
-                else if ((senables & 0x1) == 0x1)
+                else if ((senables & SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK) == SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK)
                 {
                     curscene = Scene.Spotlight;
                 }
             }
             else
             {
-                if ((senables & 0x1) == 0x1)
+                if ((senables & SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK) == SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK)
                 {
                     curscene = Scene.Spotlight;
                 }
-                else if ((senables & 0x2) == 0x2)
+                else if ((senables & SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK) == SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK)
                 {
                     curscene = Scene.Magnifier;
                 }
