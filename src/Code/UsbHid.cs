@@ -467,8 +467,8 @@ namespace Presenter
         {
             byte[] calibration = LocalConfig.GetHotkeyConfiguration(2, (uint)(FirmwareVersion<<8)|ProductType);
 
-            byte[] buf = new byte[8];
-            for (int i = 0; i < 8; i++)
+            byte[] buf = new byte[DEFAULT_OUT_REPORT_SIZE];
+            for (int i = 0; i < DEFAULT_OUT_REPORT_SIZE; i++)
             {
                 buf[i] = 0;
             }
@@ -697,8 +697,8 @@ namespace Presenter
         // 含定时器时间信息
         private static void RequestStatus(bool nogotID, bool keydirty, bool ungotlocalkeys)
         {
-            byte[] buf = new byte[8];
-            for (int i = 0; i < 8; i++)
+            byte[] buf = new byte[DEFAULT_OUT_REPORT_SIZE];
+            for (int i = 0; i < DEFAULT_OUT_REPORT_SIZE; i++)
             {
                 buf[i] = 0;
             }
