@@ -216,9 +216,9 @@ namespace Presenter
                     break;
                 case CMD_IN_KEYVAL:
                     Trace.WriteLine("USB收到自定义按键数据包");
-                    byte[] calibr = new byte[]{(byte)(report[2] & 0x3), report[5], report[6],
+                    byte[] keyval = new byte[]{(byte)(report[2] & 0x3), report[5], report[6],
                         (byte)((report[2] & 0xC)>>2), report[7], report[8], 0, 0};
-                    LocalConfig.SetCutomerKeyval(calibr);
+                    LocalConfig.SetCutomerKeyval(keyval);
 
                     LocalConfig.SetKeyUpDownFunc(report[3] & 0x3);
 
@@ -465,7 +465,7 @@ namespace Presenter
         // 处理键值读取命令
         private static void ReplyKeyValue(byte[] indata)
         {
-            byte[] calibration = LocalConfig.GetHotkeyConfiguration(2, (uint)(FirmwareVersion<<8)|ProductType);
+            byte[] keyconfig = LocalConfig.GetHotkeyConfiguration(2, (uint)(FirmwareVersion<<8)|ProductType);
 
             byte[] buf = new byte[DEFAULT_OUT_REPORT_SIZE];
             for (int i = 0; i < DEFAULT_OUT_REPORT_SIZE; i++)
@@ -475,9 +475,9 @@ namespace Presenter
 
             buf[0] = CMD_OUT_KEYVAL;
 
-            if (calibration != null)
+            if (keyconfig != null)
             {
-                calibration.CopyTo(buf, 1);
+                keyconfig.CopyTo(buf, 1);
             }
             if(LocalConfig.GetDigiLaserKeyFunc())
             {
