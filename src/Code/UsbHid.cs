@@ -1353,16 +1353,16 @@ namespace Presenter
                     Point minpt = new Point(spotCurrent.X, spotCurrent.Y);
                     foreach (Rect screen in spotScreenRects)
                     {
-                        Point brute = new Point(spotCurrent.X, spotCurrent.Y);      // 约束结果
-                        double force = PointRestrain(ref brute, screen, dist);                     // 计算变化距离
-                        if(force == 0)
+                        Point restrainpt = new Point(spotCurrent.X, spotCurrent.Y);      // 约束结果
+                        double restraindist = PointRestrain(ref restrainpt, screen, dist);                     // 计算变化距离
+                        if(restraindist == 0)
                         {
                             return isindicate;
                         }
-                        else if (force < mindist)
+                        else if (restraindist < mindist)
                         {
-                            mindist = force;
-                            minpt = brute;
+                            mindist = restraindist;
+                            minpt = restrainpt;
                         }
                     }
                     spotCurrent = minpt;
