@@ -648,10 +648,10 @@ namespace Presenter
 
             if (inkCanv.Background == System.Windows.Media.Brushes.Transparent)
             {
-                IntPtr zfh = NativeMethods.GetForegroundWindow();
-                if ((zfh != ForgroundWinHandle) && (StaticMethods.GetWindowTitle(zfh) != "SelfMarkup"))
+                IntPtr curForegroundHandle = NativeMethods.GetForegroundWindow();
+                if ((curForegroundHandle != ForgroundWinHandle) && (StaticMethods.GetWindowTitle(curForegroundHandle) != "SelfMarkup"))
                 {
-                   ForgroundWinHandle = zfh;
+                   ForgroundWinHandle = curForegroundHandle;
                 }
                 else
                     SetFocustoForgroundHandle();            
