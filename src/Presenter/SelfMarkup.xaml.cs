@@ -1144,7 +1144,7 @@ namespace Presenter
             if(activeTouches.Count >1)
             if ((delta.Scale.X != 1 || delta.Scale.Y != 1 ))
             {
-                if (delta.Scale.X * scaler.ScaleX <= 8)
+                if (delta.Scale.X * scaler.ScaleX <= MAX_ZOOMRATION)
                 {
                     if (inkCanv.EditingMode != InkCanvasEditingMode.None)
                     {
