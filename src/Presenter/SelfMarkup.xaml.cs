@@ -372,8 +372,7 @@ namespace Presenter
                 {
                     inkDA.Width = 3;
                     inkDA.Height = 3;
-                    System.Windows.Media.Color mediaColor = LocalConfig.GetLaserNSColor();
-                    inkDA.Color = mediaColor;
+                    inkDA.Color = LocalConfig.GetLaserNSColor();
                     inkCanv.IsEnabled = true;
                     ShowPaintControl(false);
                     inkCanv.Background = Brushes.Transparent;
@@ -911,10 +910,9 @@ namespace Presenter
         ///  delta   = fingers ,  mouse location stoping
         /// </summary>
         /// <param name="zoomratio"> The affecting radio set 1.5  the ink will be zoomed in 1.5 times or zoomed out </param>
-        /// <param name="targetZoomFocus1">Get The zooming focus mouse position</param>
-        private void Ink_Zoom(double zoomratio, InkCanvas ink, Point targetZoomFocus1)
+        /// <param name="targetZoomFocus">Get The zooming focus mouse position</param>
+        private void Ink_Zoom(double zoomratio, InkCanvas ink, Point targetZoomFocus)
         {
-            Point targetZoomFocus = targetZoomFocus1;
             if (zoomratio <= 1)
             {
                 if (bgImage.Source != null)
