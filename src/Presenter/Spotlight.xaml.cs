@@ -44,7 +44,7 @@ namespace Presenter {
         {
             var winWrapper = new System.Windows.Interop.WindowInteropHelper(this);
             int exStyle = NativeMethods.GetWindowLong(winWrapper.Handle, NativeMethods.GWL_EXSTYLE);
-            exStyle |= 0x80;
+            exStyle |= NativeMethods.WS_EX_TOOLWINDOW;
             NativeMethods.SetWindowLong(winWrapper.Handle, NativeMethods.GWL_EXSTYLE, exStyle);
         }
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
@@ -70,8 +70,8 @@ namespace Presenter {
         public void UpdateScale(UInt32 s)
         {
             scale = s;
-            double v = ((double)(scale) * (spotMax - spotMin) / 100 + spotMin) * scaleFactor / 2;
-            spotlightCircle.RadiusX = spotlightCircle.RadiusY = v;
+            double radius = ((double)(scale) * (spotMax - spotMin) / 100 + spotMin) * scaleFactor / 2;
+            spotlightCircle.RadiusX = spotlightCircle.RadiusY = radius;
         }
         public void UpdateGray(UInt32 g)
         {
@@ -121,8 +121,7 @@ namespace Presenter {
                 spotMin = min;
                 spotMax = max;
             }
-            IntPtr hwnd = new IntPtr();
-            using (var g = System.Drawing.Graphics.FromHwnd(hwnd)) {
+            using (var g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero)) {
                 scaleFactor = 96.0 / g.DpiX;
             }
 
