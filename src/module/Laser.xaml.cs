@@ -84,14 +84,14 @@ namespace Presenter
         {
             scale = s;
             
-            double radiusX1 = ((double)scale * (spotMax-spotMin) / 100 + spotMin) * this.scaleFactor*LocalConfig.LASER_ZOOM;
+            double diameter = ((double)scale * (spotMax-spotMin) / 100 + spotMin) * this.scaleFactor*LocalConfig.LASER_ZOOM;
             double thickness = LocalConfig.LASER_THINKNESS;
-            if (radiusX1 < thickness)
+            if (diameter < thickness)
             {
-                radiusX1 = thickness;
+                diameter = thickness;
             }
 
-            double radiusX = radiusX1 / 2;
+            double radiusX = diameter / 2;
             this.laserEllipse.RadiusX = laserEllipse.RadiusY = radiusX;
             this.laserEllipseOut.RadiusX = laserEllipseOut.RadiusY = radiusX+6;
 
