@@ -70,8 +70,7 @@ namespace Presenter
                 }
             }
 
-            double dpiScale = this.scaleFactor;
-            double scaledDiameter = ((double)scale * (spotMax-spotMin) / 100 + spotMin)*dpiScale;
+            double scaledDiameter = ((double)scale * (spotMax-spotMin) / 100 + spotMin)*this.scaleFactor;
             double radius = scaledDiameter / 2;
             //绘制黑色的边
             System.Windows.Media.EllipseGeometry ellipseOutter = new System.Windows.Media.EllipseGeometry(
@@ -196,10 +195,10 @@ namespace Presenter
                     g.CopyFromScreen(this.screen.Bounds.X,
                             this.screen.Bounds.Y, 0, 0, bitmap.Size);
 
-                    IntPtr hDc = bitmap.GetHbitmap();
-                    this.screenBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hDc,
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    this.screenBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                         IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                    NativeMethods.DeleteObject(hDc);
+                    NativeMethods.DeleteObject(hBitmap);
                     g.Dispose();
                 }
 
