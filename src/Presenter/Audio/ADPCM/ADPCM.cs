@@ -126,86 +126,86 @@ namespace Presenter.Audio.ADPCM
 
         public void adpcm_Decoder(byte[] BufferIn, byte head_offset, int len, ref byte[] BufferOut)
         {
-            ushort num = (ushort)BufferIn[(int)head_offset];
-            num <<= 8;
-            num |= (ushort)BufferIn[(int)(head_offset + 1)];
-            this.gAdpcmStat_valprev = (short)num;
-            this.gAdpcmStat_index = (sbyte)BufferIn[(int)(head_offset + 2)];
+            ushort valprev = BufferIn[head_offset];
+            valprev <<= 8;
+            valprev |= BufferIn[head_offset + 1];
+            this.gAdpcmStat_valprev = (short)valprev;
+            this.gAdpcmStat_index = (sbyte)BufferIn[head_offset + 2];
             this.adpcm_decoder(BufferIn, (byte)(head_offset + 3), len, ref BufferOut);
         }
 
         public void adpcm_decoder(byte[] pIndata, byte offset, int len, ref byte[] BufferOut)
         {
-            int b = 0;
-            int b2 = offset;
-            byte b4 = 0;
-            int num = (int)this.gAdpcmStat_valprev;
-            sbyte newValue = this.gAdpcmStat_index;
-            ushort num2 = this.stepsizeTable[(int)this.gAdpcmStat_index];
-            bool flag = false;
+            int outPos = 0;
+            int inPos = offset;
+            byte inputbuffer = 0;
+            int valpred = this.gAdpcmStat_valprev;
+            sbyte index = this.gAdpcmStat_index;
+            ushort step = this.stepsizeTable[this.gAdpcmStat_index];
+            bool bufferstep = false;
             while (len > 0)
             {
-                byte b3;
-                if (flag)
+                byte delta;
+                if (bufferstep)
                 {
-                    b3 = (byte)(b4 & 15);
+                    delta = (byte)(inputbuffer & 15);
                 }
                 else
                 {
-                    b4 = pIndata[(int)(b2++)];
-                    b3 = (byte)(b4 >> 4 & 15);
+                    inputbuffer = pIndata[inPos++];
+                    delta = (byte)(inputbuffer >> 4 & 15);
                 }
-                flag = !flag;
-                newValue += (sbyte)this.indexTable[(int)b3];
-                if ((int)newValue < 0)
+                bufferstep = !bufferstep;
+                index += this.indexTable[delta];
+                if (index < 0)
                 {
-                    newValue = 0;
+                    index = 0;
                 }
-                if ((int)newValue > 88)
+                if (index > 88)
                 {
-                    newValue = 88;
+                    index = 88;
                 }
-                byte b5 = (byte)(b3 & 8);
-                b3 = (byte)(b3 & 7);
-                int num3 = (int)(num2 >> 3);
-                if (((int)b3 & 4) != 0)
+                byte sign = (byte)(delta & 8);
+                delta = (byte)(delta & 7);
+                int vpdiff = step >> 3;
+                if ((delta & 4) != 0)
                 {
-                    num3 += (int)num2;
+                    vpdiff += step;
                 }
-                if (((int)b3 & 2) != 0)
+                if ((delta & 2) != 0)
                 {
-                    num3 += (int)(num2 >> 1);
+                    vpdiff += step >> 1;
                 }
-                if (((int)b3 & 1) != 0)
+                if ((delta & 1) != 0)
                 {
-                    num3 += (int)(num2 >> 2);
+                    vpdiff += step >> 2;
                 }
-                if (b5 != 0)
+                if (sign != 0)
                 {
-                    num -= num3;
-                }
-                else
-                {
-                    num += num3;
-                }
-                if (num > 32767)
-                {
-                    num = 32767;
+                    valpred -= vpdiff;
                 }
                 else
                 {
-                    if (num < -32768)
+                    valpred += vpdiff;
+                }
+                if (valpred > 32767)
+                {
+                    valpred = 32767;
+                }
+                else
+                {
+                    if (valpred < -32768)
                     {
-                        num = -32768;
+                        valpred = -32768;
                     }
                 }
-                num2 = this.stepsizeTable[(int)newValue];
-                BufferOut[(int)(b++)] = (byte)(num & 255);
-                BufferOut[(int)(b++)] = (byte)(num >> 8);
+                step = this.stepsizeTable[index];
+                BufferOut[outPos++] = (byte)(valpred & 255);
+                BufferOut[outPos++] = (byte)(valpred >> 8);
                 len--;
             }
-            this.gAdpcmStat_valprev = (short)num;
-            this.gAdpcmStat_index = newValue;
+            this.gAdpcmStat_valprev = (short)valpred;
+            this.gAdpcmStat_index = index;
         }
     }
 }
