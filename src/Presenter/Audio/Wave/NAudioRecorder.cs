@@ -110,7 +110,7 @@ namespace Audio_Wave
             {
                 ErrAudio = ERR_AUDIO.ERRCODE_AUDIO_OK;
                 sendAudioSyncFrameTimes = 0;
-                SampleRateK = (int)(param >> (int)8) & 0xff;
+                SampleRateK = (int)(param >> 8) & 0xff;
                 msDataPerFrame = (int)param & 0xff;
                 SampleRate = SampleRateK * 1000;
                 SamplesPerFrame = SampleRate * 50 / 1000;
@@ -425,7 +425,7 @@ namespace Audio_Wave
                     //说明当前选择的扬声器变了
                     speakerDevice = StaticMethods.GetDefaultSpeakerDevice();
                     //刷新SPK列表
-                    UsbHid.NotifyMessage(HidMessage.REFRESH_SPEAKER, (uint)0, (uint)0);
+                    UsbHid.NotifyMessage(HidMessage.REFRESH_SPEAKER, 0, 0);
                     if (outputDevice != null)
                     {
                         outputDevice.Stop();
