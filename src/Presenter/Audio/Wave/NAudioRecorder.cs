@@ -128,7 +128,7 @@ namespace Audio_Wave
                 }
 
                 audio_mode = (int)LocalConfig.GetAudioMode();
-                if (audio_mode == 0)
+                if (audio_mode == (int)AUDIO_MODE.SOFT_SELFDEF_MICDATA)
                 {
                     SamplesPerFrame = SampleRateK * msDataPerFrame * SoftMode_BufferMilliseconds;
                     AudioInputFrames = 0;
@@ -144,7 +144,7 @@ namespace Audio_Wave
 
                 try
                 {
-                    if ((audio_mode != 0) && (capture == null))
+                    if ((audio_mode != (int)AUDIO_MODE.SOFT_SELFDEF_MICDATA) && (capture == null))
                     {
                         try
                         {
@@ -180,7 +180,7 @@ namespace Audio_Wave
                         Speaker_Start();
 
                         //写在Speaker_Start前面报错init not successed,写到后面会导致mic准备状态值提示过早，实际上还未准备好，暂时没找到处理方式。
-                        if ((audio_mode != 0) && (capture != null))
+                        if ((audio_mode != (int)AUDIO_MODE.SOFT_SELFDEF_MICDATA) && (capture != null))
                         {
                             try
                             {
@@ -244,7 +244,7 @@ namespace Audio_Wave
                         }
 
                         //初始化AUDIO通道
-                        if ( (audio_mode == 0)&&(UsbHid_AudioInit() == false) )
+                        if ( (audio_mode == (int)AUDIO_MODE.SOFT_SELFDEF_MICDATA)&&(UsbHid_AudioInit() == false) )
                         {
                             ErrAudio = ERR_AUDIO.ERRCODE_AUDIO_CANNOTFINDSELFDEFCH;
                         }
@@ -553,7 +553,7 @@ namespace Audio_Wave
             }
             byte[] decPacket = new byte[e.BytesRecorded];
             Presenter.UsbHid.GetData();
-            if (audio_mode != 2)
+            if (audio_mode != (int)AUDIO_MODE.LISTEN)
             {
                 try
                 {
