@@ -19,7 +19,7 @@ namespace Presenter.Windows
         {
             InitializeComponent();
             BitmapImage bitmapImage = new BitmapImage(new Uri(StaticMethods.GetBinaryUri("Loading.png"), UriKind.RelativeOrAbsolute));
-            double DeskHeight = bitmapImage.Width * bitmapImage.DpiX / 96;
+            double pixelWidth = bitmapImage.Width * bitmapImage.DpiX / 96;
 
             this.ResizeMode = ResizeMode.NoResize;
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
