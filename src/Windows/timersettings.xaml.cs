@@ -86,7 +86,7 @@ namespace Presenter.Windows
         {
             TimeoutTimer.Stop();
             TimerGetfocus.Stop();
-            Dispose();
+            SetTimer();
         }
 
         private void WindowDragMove(object sender, System.Windows.Input.MouseEventArgs e)
@@ -227,7 +227,7 @@ namespace Presenter.Windows
         /// <summary>
         /// 设置计时
         /// </summary>
-        public void Dispose()
+        public void SetTimer()
         {
             try
             {
