@@ -46,8 +46,7 @@ namespace Presenter.Windows
         {
             try
             {
-                TransparentWindow sw = new TransparentWindow(mode, msg, time);
-                sw.Show();
+                new TransparentWindow(mode, msg, time).Show();
             }
             catch (Exception e)
             {
