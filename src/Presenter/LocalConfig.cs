@@ -287,7 +287,7 @@ namespace Presenter
         // 开启的场景 (SceneEnabledBit.SCENEENABLE_*_MASK)
         public static uint GetScenesEnable()
         {
-            return ReadUInt("ScenesEnable", 0x7);
+            return ReadUInt("ScenesEnable", SceneEnabledBit.SCENEENABLE_SPOTLIGHT_MASK | SceneEnabledBit.SCENEENABLE_MAGNIFIER_MASK | SceneEnabledBit.SCENEENABLE_DIGITALLASER_MASK);
         }
 
         public static void SetScenesEnable(uint value)
