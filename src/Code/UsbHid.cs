@@ -297,7 +297,7 @@ namespace Presenter
         }
 
         // 重置无数据计数
-        public static void GetData()
+        public static void ResetNoInputCount()
         {
             // 线程锁
             lock (m_Mutex)
@@ -352,7 +352,7 @@ namespace Presenter
             RequestStatus(m_bNotGotID, m_bKeyDirty, m_bUnGetPresenterKeys);
 
             // 收到状态命令, 设备在工作中
-            GetData();
+            ResetNoInputCount();
 
             // 上位机得知USB设备电源打开
             if (!m_bDeviceOpened && !m_bNotGotID)

@@ -13,7 +13,7 @@ namespace Presenter.Controls
         private const uint MinuteMax = 199;
 
         // 回车确认后的回调 (MainWindow.TimerApply)
-        public event Action theDelegate;
+        public event Action Applied;
 
         public void NumericBoxLoaded()
         {
@@ -83,7 +83,7 @@ namespace Presenter.Controls
             if (e.Key == Key.Enter)
             {
                 ApplyTimer(false);
-                theDelegate?.Invoke();
+                Applied?.Invoke();
                 e.Handled = true;
                 return;
             }

@@ -552,7 +552,7 @@ namespace Audio_Wave
                 return;
             }
             byte[] decPacket = new byte[e.BytesRecorded];
-            Presenter.UsbHid.GetData();
+            Presenter.UsbHid.ResetNoInputCount();
             if (audio_mode != (int)AUDIO_MODE.LISTEN)
             {
                 try
@@ -651,7 +651,7 @@ namespace Audio_Wave
         {
             byte[] soft_buf = new byte[(2 * SampleRateK * msDataPerFrame)];
             AudioInputFrames++;
-            Presenter.UsbHid.GetData();
+            Presenter.UsbHid.ResetNoInputCount();
             try
             {
                 adpcm.adpcm_Decoder(report, 1, SampleRateK * msDataPerFrame, ref soft_buf);
