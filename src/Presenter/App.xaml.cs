@@ -1054,7 +1054,7 @@ namespace Presenter
             if (mode == Mode.Scene)
             {
                 uint ctrlMode = LocalConfig.GetDigitalLaserControlMode();
-                if (ctrlMode == 0)
+                if (ctrlMode == (uint)DIGITALLASER_CTRL_MODE.DIGITALLASER_CTRL_GESTURE)
                 {
                     Trace.WriteLine("鼠标点击退出场景");
                     SceneClose();
@@ -1072,7 +1072,7 @@ namespace Presenter
         void HookMouseMove(MouseHook.MSLLHOOKSTRUCT mouseStruct)
         {
             uint ctrlMode = LocalConfig.GetDigitalLaserControlMode();
-            if (ctrlMode == 1)
+            if (ctrlMode == (uint)DIGITALLASER_CTRL_MODE.DIGITALLASER_CTRL_TOUCH)
             {
                 if (mode == Mode.Scene && SceneRefresh != null)
                     SceneRefresh(this, null);
